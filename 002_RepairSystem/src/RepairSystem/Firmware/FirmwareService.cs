@@ -52,7 +52,9 @@ namespace RepairSystem.Firmware
         {
             try
             {
-                HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create("https://itunes.apple.com/WebObjects/MZStore.woa/wa/com.apple.jingle.appserver.client.MZITunesClientCheck/version");
+                // FIRMWARE_VERSION_URL, when set, points the list at another server.
+                string url = Environment.GetEnvironmentVariable("FIRMWARE_VERSION_URL") ?? "https://itunes.apple.com/WebObjects/MZStore.woa/wa/com.apple.jingle.appserver.client.MZITunesClientCheck/version";
+                HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
                 // Timeout limits the wait for the response to 10 seconds; ReadTimeout below limits
                 // each read of the body to 5 seconds.
                 webRequest.Timeout = 10000;
@@ -77,9 +79,9 @@ namespace RepairSystem.Firmware
                                 // failure is swallowed and returns 0.
                                 return -1;
                             }
-                            // The body is parsed as a plist dictionary and kept in node. On this
-                            // path memory is passed to the loader without being rewound after the
-                            // copy.
+                            // The body is parsed as a plist dictionary and kept in node; memory is
+                            // rewound after the copy so the loader reads it from the start.
+                            memory.Position = 0;
                             node = (DictionaryNode)PList.PList.Load(memory);
                             return 0;
                         }
@@ -129,6 +131,9 @@ namespace RepairSystem.Firmware
                     cmd.Connection = connection;
                     connection.Open();
                     SQLiteLib.SQLiteHelper help = new SQLiteLib.SQLiteHelper(cmd);
+                    help.CreateTable(tableName,
+                        new List<string>() { "DeviceType", "BuildVersion", "ProductVersion", "FirmwareSHA1", "FirmwareURL" },
+                        new List<SQLiteLib.ColType>() { SQLiteLib.ColType.Text, SQLiteLib.ColType.Text, SQLiteLib.ColType.Text, SQLiteLib.ColType.Text, SQLiteLib.ColType.Text });
                     // Each version is inserted as a new row, and no existing row is checked first,
                     // so running this twice stores each entry twice. Insert's return value is
                     // ignored.
@@ -227,10 +232,12 @@ namespace RepairSystem.Firmware
                         connection.Open();
                         SQLiteLib.SQLiteHelper help = new SQLiteLib.SQLiteHelper(cmd);
                         Dictionary<string, object> vals = new Dictionary<string, object>();
-                        vals.Add("DeviceType", version.DeviceType);
-                        // The row is found by ProductVersion, and only its DeviceType is set.
-                        // Update returns false unless exactly one Standard row has that version.
-                        help.Update("Standard", vals, "ProductVersion",version.Info.ProductVersion);
+                        vals.Add("BuildVersion", version.Info.BuildVersion);
+                        vals.Add("ProductVersion", version.Info.ProductVersion);
+                        vals.Add("FirmwareSHA1", version.Info.FirmwareSHA1);
+                        vals.Add("FirmwareURL", version.Info.FirmwareURL);
+                        // The device's row is found by DeviceType and gets the new version fields.
+                        help.Update("Standard", vals, "DeviceType", version.DeviceType);
                         connection.Close();
                     }
                 }
@@ -276,9 +283,9 @@ namespace RepairSystem.Firmware
                                 var nv = netVersion.DeviceSoftwareVersion.Find(p => p.DeviceType == deviceType);
                                 if (nv != null)
                                 {
-                                    // Versions are compared as strings, in character order, so
-                                    // "10.3.3" counts as older than "9.3.5".
-                                    if (nv.Info.ProductVersion.CompareTo(v.Info.ProductVersion) > 0)
+                                    // Versions are compared part by part as numbers, so "10.3.3"
+                                    // counts as newer than "9.3.5".
+                                    if (CompareVersion(nv.Info.ProductVersion, v.Info.ProductVersion) > 0)
                                     {
                                         UpdateStandardNewVersion(nv);
                                         // True is returned only when a listener is attached. With
