@@ -97,7 +97,7 @@ namespace Tests
         {
             StartServed(VersionList(new[] { "iPhone8,1", "14G60", "10.3.3" }));
             var service = StartServed(VersionList(new[] { "iPhone8,1", "13G36", "9.3.5" }));
-            service.NewFirmwareVersionEvent += (sender, version) => Assert.True(false, "no event expected");
+            service.NewFirmwareVersionEvent += (sender, version) => Assert.Fail("no event expected");
 
             Assert.False(service.CheckNewFirmwareVersion("result", "iPhone8,1"));
             Assert.Equal("10.3.3", service.GetLatestVersion("iPhone8,1").Info.ProductVersion);

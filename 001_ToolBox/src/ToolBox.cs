@@ -8,6 +8,7 @@ namespace ToolBox
     using System.Windows.Media;
     using System.Windows.Controls;
     using ToolBox.Core;
+    using GalaSoft.MvvmLight.Threading;
 
     public class ToolDownloader
     {

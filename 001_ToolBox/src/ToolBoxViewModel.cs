@@ -15,6 +15,7 @@ using ToolBox.Core;
 using Downloader.Business.Observer;
 using Newtonsoft.Json;
 using System.Windows.Controls;
+using GalaSoft.MvvmLight.Threading;
 
 namespace ToolBox
 {
