@@ -173,11 +173,12 @@ namespace ToolBox
             {
                 MainWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             }
-            // This overwrites the language source set from a file above, so the language argument
-            // is always treated as a name under Languages; a file path passed here yields a pack
-            // URI that will not resolve.
-            string resUri = string.Format("pack://application:,,,/ToolBox;component/Languages/{0}.xaml", language);
-            rd_toolBoxLanguage.Source = new Uri(resUri, UriKind.RelativeOrAbsolute);
+            // A language that is not a file is the name of a dictionary under Languages.
+            if (!File.Exists(language))
+            {
+                string resUri = string.Format("pack://application:,,,/ToolBox;component/Languages/{0}.xaml", language);
+                rd_toolBoxLanguage.Source = new Uri(resUri, UriKind.RelativeOrAbsolute);
+            }
             // Resource is static, so each ShowToolBox call appends the accent and language
             // dictionaries again to the same merged list.
             Resource.MergedDictionaries.Add(rd_toolBoxAccent);
