@@ -321,25 +321,13 @@ namespace Toqe.Downloader.Business.Observer
     }
 
     /// <summary>
-    /// Progress of the downloads it watches, from the bytes they received.
+    /// Progress of a download, read from the bytes it received.
     /// </summary>
     public class DownloadProgressMonitor
     {
-        private readonly Dictionary<IDownload, long> received = new Dictionary<IDownload, long>();
-
+        /// <summary>Nothing is kept here: the download itself counts its bytes.</summary>
         public void Attach(MultiPartDownload download)
         {
-            lock (received)
-            {
-                received[download] = download.ReceivedBytes;
-            }
-            download.DataReceived += (offset, buffer, count) =>
-            {
-                lock (received)
-                {
-                    received[download] += count;
-                }
-            };
         }
 
         /// <summary>The share of the file received, from 0 to 1.</summary>
@@ -351,11 +339,7 @@ namespace Toqe.Downloader.Business.Observer
 
         public long GetCurrentProgressInBytes(IDownload download)
         {
-            lock (received)
-            {
-                long bytes;
-                return received.TryGetValue(download, out bytes) ? bytes : 0;
-            }
+            return ((MultiPartDownload)download).ReceivedBytes;
         }
 
         public long GetTotalFilesizeInBytes(IDownload download)
