@@ -120,6 +120,16 @@ namespace Tests
 
                 context.Posted.ForEach(post => post());
                 Assert.Equal(new SynchronizationContext[] { context }, raised);
+
+                // Made where there is no context, it raises its events where it is changed.
+                AsyncObservableCollection<int> made = null;
+                thread = new Thread(() => made = new AsyncObservableCollection<int>());
+                thread.Start();
+                thread.Join();
+                int changes = 0;
+                made.CollectionChanged += (sender, e) => changes++;
+                made.Add(1);
+                Assert.Equal(1, changes);
             }
             finally
             {

@@ -50,19 +50,25 @@ namespace ToolBox
             download.DownloadStopped += Download_DownloadStopped;
 
 
-            // The timer runs on a thread-pool thread and is never stopped or disposed, so the
-            // progress line keeps printing after the download ends.
+            // The timer runs on a thread-pool thread and is disposed once the download has ended,
+            // after printing its last progress line.
             var updateTimer = new Timer(1000);
             updateTimer.Enabled = true;
             // The percentage is a fraction scaled by 100; sizes are integer-divided by 1024, so
             // 1536 bytes prints as 1 KiB.
-            updateTimer.Elapsed += (p,q) => 
+            updateTimer.Elapsed += (p,q) =>
+            {
                 Console.WriteLine(
                     "Progress: " + progressMonitor.GetCurrentProgressPercentage(download) * 100 + "% " +
                     "(" + progressMonitor.GetCurrentProgressInBytes(download) / 1024 + " of " + progressMonitor.GetTotalFilesizeInBytes(download) / 1024 + " KiB)   " +
                     "Speed: " + speedMonitor.GetCurrentBytesPerSecond() / 1024 + " KiB/sec.   " +
                     "State: " + download.State
                 );
+                if (download.State == Toqe.Downloader.Business.Contract.Enums.DownloadState.Finished || download.State == Toqe.Downloader.Business.Contract.Enums.DownloadState.Cancelled || download.State == Toqe.Downloader.Business.Contract.Enums.DownloadState.Stopped)
+                {
+                    updateTimer.Dispose();
+                }
+            };
             updateTimer.Start();
 
             // Start returns without waiting, so DownloadTool returns before the file is complete.
@@ -117,12 +123,12 @@ namespace ToolBox
         {
             if (System.IO.File.Exists(res))
             {
-                rd_toolBoxAccent.Source = new Uri(res);
+                rd_toolBoxAccent.Source = new Uri(Path.GetFullPath(res));
             }
 
             if (File.Exists(language))
             {
-                rd_toolBoxLanguage.Source = new Uri(language);
+                rd_toolBoxLanguage.Source = new Uri(Path.GetFullPath(language));
             }
             // AllowsTransparency requires WindowStyle.None, which is why both are set together;
             // the window gets no system chrome, so closing relies on PART_Close.

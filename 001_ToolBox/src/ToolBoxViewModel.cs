@@ -29,6 +29,11 @@ namespace ToolBox
 
         Window MessageDialog_NetworkBroken = null;
 
+        /// <summary>
+        /// 下载失败的工具，网络恢复时重新下载
+        /// </summary>
+        private readonly List<ReiBootToolBoxInfo> interruptedTools = new List<ReiBootToolBoxInfo>();
+
         private State viewState;
         public State ViewState
         {
@@ -123,6 +128,7 @@ namespace ToolBox
                 info.ShowOpen = false;
                 info.ShowProgressBar = false;
                 info.IsDownloading = false;
+                lock (interruptedTools) interruptedTools.Add(info);
 
                 DisposeDownloader(args.Download);
                 Console.WriteLine("Download_DownloadCancelled!");
@@ -145,7 +151,14 @@ namespace ToolBox
                     }
                 });
 
-                Tools.ForEach(p =>
+                // Each subscribed download calls this, so the failed downloads are taken only once.
+                List<ReiBootToolBoxInfo> resumed;
+                lock (interruptedTools)
+                {
+                    resumed = new List<ReiBootToolBoxInfo>(interruptedTools);
+                    interruptedTools.Clear();
+                }
+                resumed.ForEach(p =>
                 {
                     if (!p.IsDownloading && p.Software_platform == "WIN")
                     {
@@ -551,7 +564,7 @@ namespace ToolBox
 
         public void Dispose()
         {
-            Tools.Clear();
+            Tools?.Clear();
         }
     }
 }

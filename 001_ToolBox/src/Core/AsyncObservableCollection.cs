@@ -21,9 +21,9 @@ namespace ToolBox.Core
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            if (SynchronizationContext.Current == _synchronizationContext)
+            if (_synchronizationContext == null || SynchronizationContext.Current == _synchronizationContext)
             {
-                // Execute the CollectionChanged event on the current thread
+                // Execute the CollectionChanged event on the current thread, also when the creator had no context
                 RaiseCollectionChanged(e);
             }
             else
@@ -41,9 +41,9 @@ namespace ToolBox.Core
 
         protected override void OnPropertyChanged(PropertyChangedEventArgs e)
         {
-            if (SynchronizationContext.Current == _synchronizationContext)
+            if (_synchronizationContext == null || SynchronizationContext.Current == _synchronizationContext)
             {
-                // Execute the PropertyChanged event on the current thread
+                // Execute the PropertyChanged event on the current thread, also when the creator had no context
                 RaisePropertyChanged(e);
             }
             else

@@ -12,11 +12,13 @@ namespace ToolBox.Core
             string value = "";
             try
             {
-                // This opens the key with write access even though it only reads.
-                RegistryKey myregKey = root.OpenSubKey(subkey, true);
-                if (myregKey != null)
+                // The key is opened read-only and closed again after the read.
+                using (RegistryKey myregKey = root.OpenSubKey(subkey))
                 {
-                    value = (string)myregKey.GetValue(name);
+                    if (myregKey != null)
+                    {
+                        value = (string)myregKey.GetValue(name);
+                    }
                 }
             }
             catch (System.Exception)
@@ -57,19 +59,21 @@ namespace ToolBox.Core
             bool _exit = false;
             string[] subkeyNames;
             // This tests for a child subkey called name, not a value.
-            RegistryKey regKey = root.OpenSubKey(subkey, true);
-            if (regKey != null)
+            using (RegistryKey regKey = root.OpenSubKey(subkey))
             {
-                subkeyNames = regKey.GetSubKeyNames();
-                foreach (string keyName in subkeyNames)
+                if (regKey != null)
                 {
-                    if (keyName == name)
+                    subkeyNames = regKey.GetSubKeyNames();
+                    foreach (string keyName in subkeyNames)
                     {
-                        _exit = true;
-                        return _exit;
+                        if (keyName == name)
+                        {
+                            _exit = true;
+                            return _exit;
+                        }
                     }
                 }
-            } 
+            }
             return _exit;
         }
     }
