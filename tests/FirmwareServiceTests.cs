@@ -64,11 +64,16 @@ namespace Tests
             Assert.Equal("14G60", latest.Info.BuildVersion);
             Assert.Equal("sha-14G60", latest.Info.FirmwareSHA1);
             Assert.Equal("10.3.2", service.GetLatestVersion("iPad6,3").Info.ProductVersion);
+            Assert.Null(service.GetLatestVersion("iPad9,9").Info);
         }
 
         [Fact]
         public void OfflineStartUsesTheCachedList()
         {
+            var first = Start("http://127.0.0.1:1/version");
+            Assert.False(first.CheckNewFirmwareVersion("result", "iPhone9,1"));
+            Assert.Null(first.GetLatestVersion("iPhone9,1").Info);
+
             StartServed(VersionList(new[] { "iPhone9,1", "14G60", "10.3.3" }));
             File.Delete(Db);
 
@@ -101,6 +106,7 @@ namespace Tests
 
             Assert.False(service.CheckNewFirmwareVersion("result", "iPhone8,1"));
             Assert.Equal("10.3.3", service.GetLatestVersion("iPhone8,1").Info.ProductVersion);
+            Assert.False(service.CheckNewFirmwareVersion("result", "iPad9,9"));
         }
 
         [Fact]
@@ -115,6 +121,7 @@ namespace Tests
                 var help = new SQLiteHelper(cmd);
                 Assert.Equal(iOS11.iOS11Firmwares.Count, help.GetRowsByCount("iOS11Beta5", null, null));
                 Assert.Equal(2, help.GetRowsByCount("iOS11Beta5", "DeviceType", "iPad6,3"));
+                Assert.Empty(help.Select("select * from iOS11Beta5 where DeviceType in ('iPad6,3', 'iPad6,4') and FirmwareURL not like '%iPadPro_9.7%'").Rows.Cast<object>());
                 Assert.False(help.Exists("Standard"));
             }
         }

@@ -36,6 +36,7 @@ namespace Tests
             Assert.True(help.Exists("Device"));
             Assert.True(help.Exists("Device", "Size"));
             Assert.False(help.Exists("Device", "Colour"));
+            Assert.False(help.Exists("Device", "Type"));
             Assert.False(help.CreateTable("Empty", new List<string>(), new List<ColType>()));
             Assert.False(help.Exists("Empty"));
 

@@ -19,7 +19,7 @@ namespace FirmwareExample
             Console.ReadLine();
             Console.WriteLine("CheckNewFirmwareVersion: " + service.CheckNewFirmwareVersion("result", deviceType));
             var latest = service.GetLatestVersion(deviceType);
-            Console.WriteLine("GetLatestVersion: " + latest.DeviceType + " " + latest.Info.ProductVersion + " (" + latest.Info.BuildVersion + ") " + latest.Info.FirmwareURL);
+            Console.WriteLine("GetLatestVersion: " + latest.DeviceType + " " + latest.Info?.ProductVersion + " (" + latest.Info?.BuildVersion + ") " + latest.Info?.FirmwareURL);
         }
     }
 }

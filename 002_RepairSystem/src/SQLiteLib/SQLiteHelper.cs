@@ -115,13 +115,12 @@ namespace SQLiteLib
         /// <returns></returns>
         public bool Exists(string tableName, string colName)
         {
-            string sql = "SELECT COUNT(*) FROM sqlite_master WHERE tbl_name =@tableName AND SQL LIKE @colPattern";
+            string sql = "SELECT COUNT(*) FROM pragma_table_info(@tableName) WHERE name = @colName COLLATE NOCASE";
             cmd.CommandText = sql;
             cmd.Parameters.Clear();
             cmd.Parameters.AddWithValue("@tableName", tableName);
-            // The column test is a substring match on the stored CREATE text, so a name such as
-            // "Type" also matches "DeviceType".
-            cmd.Parameters.AddWithValue("@colPattern", "%" + colName + "%");
+            // The column names are compared whole, so "Type" does not match "DeviceType".
+            cmd.Parameters.AddWithValue("@colName", colName);
             return Convert.ToInt32(cmd.ExecuteScalar()) > 0;
         }
 

@@ -75,8 +75,7 @@ namespace RepairSystem.Firmware
                                 memory.Flush();
                                 memory.Close();
                                 response.Close();
-                                // -1 is returned only when copying the body fails. Every other
-                                // failure is swallowed and returns 0.
+                                // Any failure returns -1 and leaves node as it was.
                                 return -1;
                             }
                             // The body is parsed as a plist dictionary and kept in node; memory is
@@ -88,7 +87,7 @@ namespace RepairSystem.Firmware
                     }catch(Exception) { }
                 }
             }catch(Exception) { }
-            return 0;
+            return -1;
         }
 
        public void WriteIOS11()
@@ -166,11 +165,11 @@ namespace RepairSystem.Firmware
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(T));
                 // The file is overwritten, not appended, because append is false.
-                StreamWriter writer = new StreamWriter(filePath, false);
-    
-                serializer.Serialize(writer, o);
-                writer.Flush();
-                writer.Close();
+                using (StreamWriter writer = new StreamWriter(filePath, false))
+                {
+                    serializer.Serialize(writer, o);
+                    writer.Flush();
+                }
             }catch(Exception) { }
         }
 
@@ -185,10 +184,10 @@ namespace RepairSystem.Firmware
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(T));
-                StreamReader reader = new StreamReader(filePath);
-                T o=(T)serializer.Deserialize(reader);
-                reader.Close();
-                return o;
+                using (StreamReader reader = new StreamReader(filePath))
+                {
+                    return (T)serializer.Deserialize(reader);
+                }
             }
             catch (Exception) { }
             // Any failure, such as a missing file or bad XML, returns default(T), which is null
@@ -258,9 +257,10 @@ namespace RepairSystem.Firmware
         {
             try
             {
-                // Until background initialization has finished without error, this skips the check
-                // and returns false.
-                if (initTask.IsCompleted && !initTask.IsCanceled && !initTask.IsFaulted)
+                // Until background initialization has finished without error and with a version
+                // list (before the first list there is no Standard table), this skips the check and
+                // returns false.
+                if (initTask.IsCompleted && !initTask.IsCanceled && !initTask.IsFaulted && netVersion != null)
                 {
                     string conn = "data source=E:\\DataBase\\Firmware.db";
                     using (var connection = new SQLiteConnection(conn))
@@ -275,8 +275,11 @@ namespace RepairSystem.Firmware
                             // so @deviceType is bound when the query runs.
                             cmd.Parameters.AddWithValue("@deviceType", deviceType);
                             DataTable dt = help.Select("select * from Standard where DeviceType=@deviceType");
-                            // A model with no row in Standard makes Rows[0] throw. The exception
-                            // is rethrown to the caller.
+                            // A model with no row in Standard has nothing to compare, so it is not newer.
+                            if (dt.Rows.Count == 0)
+                            {
+                                return false;
+                            }
                             var v = ConvertDataRowToMobileDeviceSoftwareVersion(dt.Rows[0]);
                             if (netVersion != null)
                             {
@@ -328,13 +331,20 @@ namespace RepairSystem.Firmware
                     cmd.Connection = connection;
                     connection.Open();
                     SQLiteLib.SQLiteHelper help = new SQLiteLib.SQLiteHelper(cmd);
+                    // Before the first version list there is no Standard table, and no row to return.
+                    if (!help.Exists("Standard"))
+                    {
+                        return o;
+                    }
 
                     cmd.Parameters.AddWithValue("@deviceType", deviceType);
                     DataTable dt = help.Select("select * from Standard where DeviceType=@deviceType");
 
-                    // A model with no row in Standard makes Rows[0] throw, so the new object made
-                    // above is never returned for it.
-                    o= ConvertDataRowToMobileDeviceSoftwareVersion(dt.Rows[0]);
+                    // A model with no row in Standard gets the empty object made above.
+                    if (dt.Rows.Count > 0)
+                    {
+                        o= ConvertDataRowToMobileDeviceSoftwareVersion(dt.Rows[0]);
+                    }
                     connection.Close();
                 }
             }

@@ -18,7 +18,7 @@ namespace RepairSystem.Firmware
 
         /// <summary>
         /// Several models share one restore file, so URL and SHA1 pairs repeat across entries.
-        /// iPad6,3 and iPad6,4 appear twice, each time with a different file, and WriteIOS11 writes
+        /// iPad6,3 and iPad6,4 appear twice, both times with their own file, and WriteIOS11 writes
         /// both rows. No entry sets BuildVersion, so that column stays empty in the database.
         /// </summary>
         public static List<FirmwareInfoEx> iOS11Firmwares = new List<FirmwareInfoEx>()
@@ -43,8 +43,8 @@ namespace RepairSystem.Firmware
                            new FirmwareInfoEx(){DeviceType="iPad6,4",ProductVersion="10.3.3",FirmwareURL="http://appldnld.apple.com/ios10.3.3seeds/091-20225-20170628-9EDBAC48-5A9D-11E7-83A8-3653C344ED54/iPadPro_9.7_10.3.3_14G5057a_Restore.ipsw",FirmwareSHA1="2d8ecba90fa784abaa26f4b414f4d92e534bdd8d"},
                             new FirmwareInfoEx(){DeviceType="iPad6,11",ProductVersion="10.3.3",FirmwareURL="http://appldnld.apple.com/ios10.3.3seeds/091-20210-20170628-9EE7AEE4-5A9D-11E7-BAA8-3453C344ED54/iPad_6,11_iPad_6,12_10.3.3_14G5057a_Restore.ipsw",FirmwareSHA1="c60360ef51ff07b0cd83dca923b9cffdcbad8c44"},
                              new FirmwareInfoEx(){DeviceType="iPad6,12",ProductVersion="10.3.3",FirmwareURL="http://appldnld.apple.com/ios10.3.3seeds/091-20210-20170628-9EE7AEE4-5A9D-11E7-BAA8-3453C344ED54/iPad_6,11_iPad_6,12_10.3.3_14G5057a_Restore.ipsw",FirmwareSHA1="c60360ef51ff07b0cd83dca923b9cffdcbad8c44"},
-                              new FirmwareInfoEx(){DeviceType="iPad6,3",ProductVersion="10.3.3",FirmwareURL="http://appldnld.apple.com/ios10.3.3seeds/091-20125-20170628-9EE3ABDC-5A9D-11E7-A1A8-2453C344ED54/iPad_64bit_TouchID_10.3.3_14G5057a_Restore.ipsw",FirmwareSHA1="9d63eac9fb430a879c6b7e2e27ce811f630b72ea"},
-                               new FirmwareInfoEx(){DeviceType="iPad6,4",ProductVersion="10.3.3",FirmwareURL="http://appldnld.apple.com/ios10.3.3seeds/091-20125-20170628-9EE3ABDC-5A9D-11E7-A1A8-2453C344ED54/iPad_64bit_TouchID_10.3.3_14G5057a_Restore.ipsw",FirmwareSHA1="9d63eac9fb430a879c6b7e2e27ce811f630b72ea"},
+                              new FirmwareInfoEx(){DeviceType="iPad6,3",ProductVersion="10.3.3",FirmwareURL="http://appldnld.apple.com/ios10.3.3seeds/091-20225-20170628-9EDBAC48-5A9D-11E7-83A8-3653C344ED54/iPadPro_9.7_10.3.3_14G5057a_Restore.ipsw",FirmwareSHA1="2d8ecba90fa784abaa26f4b414f4d92e534bdd8d"},
+                               new FirmwareInfoEx(){DeviceType="iPad6,4",ProductVersion="10.3.3",FirmwareURL="http://appldnld.apple.com/ios10.3.3seeds/091-20225-20170628-9EDBAC48-5A9D-11E7-83A8-3653C344ED54/iPadPro_9.7_10.3.3_14G5057a_Restore.ipsw",FirmwareSHA1="2d8ecba90fa784abaa26f4b414f4d92e534bdd8d"},
                                 new FirmwareInfoEx(){DeviceType="iPad7,3",ProductVersion="10.3.3",FirmwareURL="http://appldnld.apple.com/ios10.3.3seeds/091-20173-20170628-9EE85E34-5A9D-11E7-89C4-2D53C344ED54/iPad_7,3_iPad_7,4_10.3.3_14G5057a_Restore.ipsw",FirmwareSHA1="7d13d392aaad06d55859f4e22fc8a0e696bc343e"},
                                  new FirmwareInfoEx(){DeviceType="iPad7,4",ProductVersion="10.3.3",FirmwareURL="http://appldnld.apple.com/ios10.3.3seeds/091-20173-20170628-9EE85E34-5A9D-11E7-89C4-2D53C344ED54/iPad_7,3_iPad_7,4_10.3.3_14G5057a_Restore.ipsw",FirmwareSHA1="7d13d392aaad06d55859f4e22fc8a0e696bc343e"},
                                   new FirmwareInfoEx(){DeviceType="iPad7,1",ProductVersion="10.3.3",FirmwareURL="http://appldnld.apple.com/ios10.3.3seeds/091-20252-20170628-9EED3B84-5A9D-11E7-9F05-3753C344ED54/iPad_7,1_iPad_7,2_10.3.3_14G5057a_Restore.ipsw",FirmwareSHA1="6ee92448fc74470d90d8345748d3930c1203ada9"},
