@@ -257,10 +257,9 @@ namespace RepairSystem.Firmware
         {
             try
             {
-                // Until background initialization has finished without error and with a version
-                // list (before the first list there is no Standard table), this skips the check and
-                // returns false.
-                if (initTask.IsCompleted && !initTask.IsCanceled && !initTask.IsFaulted && netVersion != null)
+                // Until background initialization has finished without error, this skips the check
+                // and returns false.
+                if (initTask.IsCompleted && !initTask.IsCanceled && !initTask.IsFaulted)
                 {
                     string conn = "data source=E:\\DataBase\\Firmware.db";
                     using (var connection = new SQLiteConnection(conn))
@@ -270,6 +269,11 @@ namespace RepairSystem.Firmware
                             cmd.Connection = connection;
                             connection.Open();
                             SQLiteLib.SQLiteHelper help = new SQLiteLib.SQLiteHelper(cmd);
+                            // Before the first version list there is no Standard table, and nothing to compare.
+                            if (!help.Exists("Standard"))
+                            {
+                                return false;
+                            }
 
                             // The parameter is added before Select, which keeps it on the command,
                             // so @deviceType is bound when the query runs.
