@@ -30,9 +30,9 @@ namespace ToolBox
         Window MessageDialog_NetworkBroken = null;
 
         /// <summary>
-        /// 下载失败的工具，网络恢复时重新下载
+        /// 下载失败或离线时请求的工具，网络恢复时重新下载
         /// </summary>
-        private readonly List<ReiBootToolBoxInfo> interruptedTools = new List<ReiBootToolBoxInfo>();
+        private readonly HashSet<ReiBootToolBoxInfo> interruptedTools = new HashSet<ReiBootToolBoxInfo>();
 
         private State viewState;
         public State ViewState
@@ -477,6 +477,7 @@ namespace ToolBox
                         }
                         else
                         {
+                            lock (interruptedTools) interruptedTools.Add(info);
                             NetworkStatus_AvailabilityChanged(null, null);
                         }
                     },
