@@ -151,7 +151,7 @@ namespace ToolBox
                     }
                 });
 
-                // Each subscribed download calls this, so the failed downloads are taken only once.
+                // Each subscribed download calls this, so the failed or waiting tools are taken only once.
                 List<ReiBootToolBoxInfo> resumed;
                 lock (interruptedTools)
                 {
