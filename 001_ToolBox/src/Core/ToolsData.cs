@@ -40,8 +40,6 @@ namespace ToolBox.Core
         public void GetTools(WebLogInfo logInfo, Action<string> callback)
         {
             string toolString = string.Empty;
-            string strMessage = string.Empty;
-            string stringResutl = string.Empty;
             int nlog = -1;
             // The visit is logged before the fetch, and the logging result is overwritten
             // unchecked.
