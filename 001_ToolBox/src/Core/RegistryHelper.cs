@@ -40,23 +40,23 @@ namespace ToolBox.Core
         public static void DeleteRegist(RegistryKey root, string subkey, string name)
         {
             // Nothing happens when the parent subkey is absent.
-            var subkeyNames = root.OpenSubKey(subkey,true);
-            if (subkeyNames == null)
+            var regKey = root.OpenSubKey(subkey,true);
+            if (regKey == null)
                 return;
-            string[] aimKeyNames = subkeyNames.GetSubKeyNames();
-            foreach (string aimKeyName in aimKeyNames)
+            string[] subkeyNames = regKey.GetSubKeyNames();
+            foreach (string keyName in subkeyNames)
             {
                 // Only a direct child subkey whose name matches exactly is removed, together with
                 // everything below it.
-                if (aimKeyName == name)
-                    subkeyNames.DeleteSubKeyTree(name);
+                if (keyName == name)
+                    regKey.DeleteSubKeyTree(name);
             }
         }
 
        ///// Does Subkey Exist
         public static bool IsRegistryExist(RegistryKey root, string subkey, string name)
         {
-            bool _exit = false;
+            bool exists = false;
             string[] subkeyNames;
             // This tests for a child subkey called name, not a value.
             using (RegistryKey regKey = root.OpenSubKey(subkey))
@@ -68,13 +68,13 @@ namespace ToolBox.Core
                     {
                         if (keyName == name)
                         {
-                            _exit = true;
-                            return _exit;
+                            exists = true;
+                            return exists;
                         }
                     }
                 }
             }
-            return _exit;
+            return exists;
         }
     }
 }
