@@ -286,8 +286,6 @@ namespace ToolBox
         public void GetTools()
         {
             string jsonString = string.Empty;
-            string url = string.Empty;
-            string filehash = string.Empty;
 
             int ret = -1;
             WebLogInfo info = new WebLogInfo();
@@ -301,12 +299,12 @@ namespace ToolBox
             info.Version_ID = 25;
             ret = CWebLogWrapper.getInstance().AddUserLog(info);
 
-            ret = CWebLogWrapper.getInstance().GetToolboxInfo(ref jsonString, 4, 1033);
+            ret = CWebLogWrapper.getInstance().GetToolboxInfo(ref jsonString, info.Product_ID, info.Language_ID);
             if (ret == 0)
             {
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
-                    this.Tools = JsonConvert.DeserializeObject(jsonString, typeof(List<ReiBootToolBoxInfo>)) as List<ReiBootToolBoxInfo>;
+                    this.Tools = JsonConvert.DeserializeObject<List<ReiBootToolBoxInfo>>(jsonString);
                     if (this.Tools == null)
                     {
                         return;
@@ -355,7 +353,7 @@ namespace ToolBox
         /// <param name="dataString"></param>
         public void SetTools(string dataString)
         {
-            Tools = JsonConvert.DeserializeObject(dataString, typeof(List<ReiBootToolBoxInfo>)) as List<ReiBootToolBoxInfo>;
+            Tools = JsonConvert.DeserializeObject<List<ReiBootToolBoxInfo>>(dataString);
             if (Tools == null)
             {
                 return;
@@ -445,9 +443,9 @@ namespace ToolBox
                         {
                             if (info.Software_platform.Equals("WIN"))
                             {
-                                string filename = Path.GetFileName(((ReiBootToolBoxInfo)p).Software_downloadurl);
+                                string filename = Path.GetFileName(info.Software_downloadurl);
 
-                                string fundownloadCfg = Path.GetFileNameWithoutExtension(((ReiBootToolBoxInfo)p).Software_downloadurl) + ".download.cfg";
+                                string downloadCfg = Path.GetFileNameWithoutExtension(info.Software_downloadurl) + ".download.cfg";
 
                                 info.ShowProgressBar = true;
                                 info.ImageOpacity = 0.1;
@@ -455,19 +453,19 @@ namespace ToolBox
                                 info.LocalFilePath = Path.Combine(localSavedPath, filename);
                                 info.CanInstall = false;
 
-                                if (!File.Exists(Path.Combine(localSavedPath, fundownloadCfg)) && File.Exists(Path.Combine(localSavedPath, filename)))
+                                if (!File.Exists(Path.Combine(localSavedPath, downloadCfg)) && File.Exists(Path.Combine(localSavedPath, filename)))
                                 {
                                     File.Delete(Path.Combine(localSavedPath, filename));
                                 }
-                                if (File.Exists(Path.Combine(localSavedPath, fundownloadCfg)) && !File.Exists(Path.Combine(localSavedPath, filename)))
+                                if (File.Exists(Path.Combine(localSavedPath, downloadCfg)) && !File.Exists(Path.Combine(localSavedPath, filename)))
                                 {
-                                    File.Delete(Path.Combine(localSavedPath, fundownloadCfg));
+                                    File.Delete(Path.Combine(localSavedPath, downloadCfg));
                                 }
 
                                 //下载文件
                                 Task.Factory.StartNew(() =>
                                 {
-                                    DownloadTools((ReiBootToolBoxInfo)p, Path.Combine(localSavedPath, filename));
+                                    DownloadTools(info, Path.Combine(localSavedPath, filename));
                                 });
                             }
                             else
