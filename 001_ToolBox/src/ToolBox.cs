@@ -205,7 +205,7 @@ namespace ToolBox
             //Init Dispatcher
             DispatcherHelper.Initialize();
 
-            string resUri = string.Format("pack://application:,,,/ToolBox;component/ToolBoxStyle/ReiBoot.xaml");
+            string resUri = "pack://application:,,,/ToolBox;component/ToolBoxStyle/ReiBoot.xaml";
             rd_reiboot.Source = new Uri(resUri, UriKind.RelativeOrAbsolute);
             // The style dictionary goes into the static Resource in the constructor, before
             // ShowToolBox adds accent and language, so those added later take precedence on
