@@ -130,6 +130,12 @@ namespace ToolBox
             {
                 rd_toolBoxLanguage.Source = new Uri(Path.GetFullPath(language));
             }
+            else
+            {
+                // A language that is not a file is the name of a dictionary under Languages.
+                string resUri = string.Format("pack://application:,,,/ToolBox;component/Languages/{0}.xaml", language);
+                rd_toolBoxLanguage.Source = new Uri(resUri, UriKind.RelativeOrAbsolute);
+            }
             // AllowsTransparency requires WindowStyle.None, which is why both are set together;
             // the window gets no system chrome, so closing relies on PART_Close.
             MainWindow = new Window
@@ -178,12 +184,6 @@ namespace ToolBox
             else
             {
                 MainWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-            }
-            // A language that is not a file is the name of a dictionary under Languages.
-            if (!File.Exists(language))
-            {
-                string resUri = string.Format("pack://application:,,,/ToolBox;component/Languages/{0}.xaml", language);
-                rd_toolBoxLanguage.Source = new Uri(resUri, UriKind.RelativeOrAbsolute);
             }
             // Resource is static, so each ShowToolBox call appends the accent and language
             // dictionaries again to the same merged list.
